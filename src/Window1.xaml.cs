@@ -699,7 +699,7 @@ namespace DordeNia
                     do
                     {
                         BaseWindow.UpdateCompleteFlag = 0;
-                        BaseWindow.SenderPakeToUsart(ref TxData, BaseWindow.GlobarVal.CI_UpdataMC, pakesize + 4);
+                        BaseWindow.SenderPakeToUsart(ref TxData, BaseWindow.GlobarVal.CI_UpdataMC, pakesize + 5);
                         for (j = 0; j < 100; j++)
                         {
                             if (BaseWindow.UpdateCompleteFlag == 1) break;
