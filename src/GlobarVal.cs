@@ -3,7 +3,7 @@ using System;
 namespace DordeNia
 {
     /// <summary>
-    /// 全局变量: command codes and the values read from the flight controller (shared/protocol.md)
+    /// 全局变量: command codes and the values read from the flight controller
     /// </summary>
     public class GlobarVal
     {
