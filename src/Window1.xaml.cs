@@ -392,6 +392,7 @@ namespace DordeNia
             {
                 if (BaseWindow.CurrSWSubVer < BaseWindow.GlobarVal.MinSwVer)
                 {
+                    BaseWindow.GlobarVal.FlightDesString = "";//只提示一次, 再读到版本时再提示
                     MessageBox.Show(SwVerErr);
                     B_ReadParameter.IsEnabled = false;
                 }
@@ -797,7 +798,15 @@ namespace DordeNia
 
         private void B_WriteParameter_Click(object sender, RoutedEventArgs e)//参数写入
         {
-            UpdateParameter_Window();
+            try
+            {
+                UpdateParameter_Window();
+            }
+            catch (Exception ae)
+            {
+                MessageBox.Show(ae.Message);//输入的不是数字
+                return;
+            }
             byte[] Tempbuffer = new Byte[BaseWindow.GlobarVal.FSParameter.Length * 4 + 1];
             Tempbuffer[0] = (byte)1;
             for (int i = 0; i < BaseWindow.GlobarVal.FSParameter.Length; i++)
@@ -1050,7 +1059,8 @@ namespace DordeNia
 
         private void button1_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(Y_P.Text)+1;
+            if (!int.TryParse(Y_P.Text, out int x)) return;
+            x = x + 1;
             Y_P.Text = x.ToString();
         }
 
@@ -1102,104 +1112,121 @@ namespace DordeNia
 
         private void R_P_1_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(R_P.Text) + 1;
+            if (!int.TryParse(R_P.Text, out int x)) return;
+            x = x + 1;
             R_P.Text = x.ToString();
         }
 
         private void button8_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(R_P.Text) - 1;
+            if (!int.TryParse(R_P.Text, out int x)) return;
+            x = x - 1;
             R_P.Text = x.ToString();
         }
 
         private void button9_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(R_D.Text) + 1;
+            if (!int.TryParse(R_D.Text, out int x)) return;
+            x = x + 1;
             R_D.Text = x.ToString();
         }
 
         private void button10_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(R_D.Text) - 1;
+            if (!int.TryParse(R_D.Text, out int x)) return;
+            x = x - 1;
             R_D.Text = x.ToString();
         }
 
         private void button11_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(R_Power.Text) + 1;
+            if (!int.TryParse(R_Power.Text, out int x)) return;
+            x = x + 1;
             R_Power.Text = x.ToString();
         }
 
         private void button7_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(P_P.Text) + 1;
+            if (!int.TryParse(P_P.Text, out int x)) return;
+            x = x + 1;
             P_P.Text = x.ToString();
         }
 
         private void button13_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(P_P.Text) - 1;
+            if (!int.TryParse(P_P.Text, out int x)) return;
+            x = x - 1;
             P_P.Text = x.ToString();
         }
 
         private void button14_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(P_D.Text) + 1;
+            if (!int.TryParse(P_D.Text, out int x)) return;
+            x = x + 1;
             P_D.Text = x.ToString();
         }
 
         private void button15_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(P_D.Text) - 1;
+            if (!int.TryParse(P_D.Text, out int x)) return;
+            x = x - 1;
             P_D.Text = x.ToString();
         }
 
         private void button16_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(P_Power.Text) + 1;
+            if (!int.TryParse(P_Power.Text, out int x)) return;
+            x = x + 1;
             P_Power.Text = x.ToString();
         }
 
         private void button17_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(P_Power.Text) - 1;
+            if (!int.TryParse(P_Power.Text, out int x)) return;
+            x = x - 1;
             P_Power.Text = x.ToString();
         }
 
         private void button12_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(R_Power.Text) - 1;
+            if (!int.TryParse(R_Power.Text, out int x)) return;
+            x = x - 1;
             R_Power.Text = x.ToString();
         }
 
         private void button2_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(Y_P.Text) - 1;
+            if (!int.TryParse(Y_P.Text, out int x)) return;
+            x = x - 1;
             Y_P.Text = x.ToString();
             
         }
 
         private void button3_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(Y_D.Text) + 1;
+            if (!int.TryParse(Y_D.Text, out int x)) return;
+            x = x + 1;
             Y_D.Text = x.ToString();
         }
 
         private void button4_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(Y_D.Text) - 1;
+            if (!int.TryParse(Y_D.Text, out int x)) return;
+            x = x - 1;
             Y_D.Text = x.ToString();
         }
 
         private void button5_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(Y_Power.Text) + 1;
+            if (!int.TryParse(Y_Power.Text, out int x)) return;
+            x = x + 1;
             Y_Power.Text = x.ToString();
         }
 
         private void button18_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(Y_Power.Text) - 1;
+            if (!int.TryParse(Y_Power.Text, out int x)) return;
+            x = x - 1;
             Y_Power.Text = x.ToString();
         }
 
@@ -1237,7 +1264,15 @@ namespace DordeNia
 
         private void Parameter_W_Click(object sender, RoutedEventArgs e)
         {
-            UpdateParameter_Window_P();
+            try
+            {
+                UpdateParameter_Window_P();
+            }
+            catch (Exception ae)
+            {
+                MessageBox.Show(ae.Message);//输入的不是数字
+                return;
+            }
             byte[] Tempbuffer = new Byte[BaseWindow.GlobarVal.SYSParameter.Length * 4 + 1];
             Tempbuffer[0] = (byte)1;
             for (int i = 0; i < BaseWindow.GlobarVal.SYSParameter.Length; i++)
@@ -1251,13 +1286,15 @@ namespace DordeNia
 
         private void button20_Click(object sender, RoutedEventArgs e)
         {
-           int x =System.Convert.ToInt32( Y_Rate.Text)+1;
+           if (!int.TryParse(Y_Rate.Text, out int x)) return;
+           x = x + 1;
            Y_Rate.Text = x.ToString();
         }
 
         private void button21_Click(object sender, RoutedEventArgs e)
         {
-            int x = System.Convert.ToInt32(Y_Rate.Text) - 1;
+            if (!int.TryParse(Y_Rate.Text, out int x)) return;
+            x = x - 1;
             Y_Rate.Text = x.ToString();
         }
     }
