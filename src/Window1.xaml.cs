@@ -592,7 +592,7 @@ namespace DordeNia
             else
                 tempR = Z_Angle_temp;
 
-            if (tempY + tempP + tempR != 3)
+            if (tempY + tempP + tempR != 3 || tempY == tempP)//Y,Y,Y 的和也是 3
             {
                 if (IMU_Window != null)
                 {
@@ -601,11 +601,14 @@ namespace DordeNia
                         IMU_Window = null;
                         IMU_Window = new Window2();
                         IMU_Window.mWindow1 = this;
+                        IMU_Window.IMU_T.Text = IMU_Error;
+                        IMU_Window.IMU_Button.Content = IMU_Button;
                     }
                 }
                 else
                 {
                     IMU_Window = new Window2();
+                    IMU_Window.mWindow1 = this;
                     IMU_Window.IMU_T.Text = IMU_Error;
                     IMU_Window.IMU_Button.Content = IMU_Button;
                 }
@@ -887,7 +890,7 @@ namespace DordeNia
             Nullable<bool> result = dlg.ShowDialog();
             if (result == false) return;
             string filename = dlg.FileName;
-            ParameterString = System.IO.File.OpenText(filename).ReadToEnd();
+            ParameterString = System.IO.File.ReadAllText(filename);
             string[] ParameterCollect = new string[1];
             int pos = 0;
             try
@@ -902,8 +905,10 @@ namespace DordeNia
                 }
 
                 ParameterCollect = ParameterString.Split(' ');               
+                Int32[] ImportTemp = (Int32[])BaseWindow.GlobarVal.FSParameter.Clone();//全部读对了才换
                 for (pos = 0; pos < ParameterCollect.Length; pos++)
-                    BaseWindow.GlobarVal.FSParameter[pos] = Convert.ToInt32(ParameterCollect[pos], System.Globalization.CultureInfo.InvariantCulture);
+                    ImportTemp[pos] = Convert.ToInt32(ParameterCollect[pos], System.Globalization.CultureInfo.InvariantCulture);
+                ImportTemp.CopyTo(BaseWindow.GlobarVal.FSParameter, 0);
 
                 Int32[] ParameterTemp= new Int32[ParameterCopy.Length];
                 ParameterCopy.CopyTo(ParameterTemp, 0);
