@@ -26,7 +26,7 @@ namespace DordeNia
     {
         public MainWindow BaseWindow;//声明主窗体变量
         public Window2 IMU_Window;
-        public string binfilepatch;
+        public string binfilepath;
         public byte BldcAdder;
         
         public int[] ParameterCopy;
@@ -48,7 +48,7 @@ namespace DordeNia
         private string Str_AppRunAlready;
         private string SwVerErr;
         private string ToolsVerErr;
-        public void chekckapprun()
+        public void checkapprun()
         {
             Process currentpro = Process.GetCurrentProcess();
             string name = Process.GetCurrentProcess().ProcessName;
@@ -658,12 +658,12 @@ namespace DordeNia
             BaseWindow.StopUpdateMC = 0;
 
             
-            string temp = binfilepatch.Substring(binfilepatch.Length - 3, 3);
+            string temp = binfilepath.Substring(binfilepath.Length - 3, 3);
 
             if (temp != "bin")
-                TxBuffer = DecryptFile(binfilepatch, "");
+                TxBuffer = DecryptFile(binfilepath, "");
             else
-                TxBuffer =File.ReadAllBytes(binfilepatch);
+                TxBuffer =File.ReadAllBytes(binfilepath);
             if (TxBuffer == null)
             {
                 MessageBox.Show(UpdateFileErrStr,"Updater",MessageBoxButton.OK,MessageBoxImage.Hand);
@@ -834,8 +834,8 @@ namespace DordeNia
         {
             Updating = true;
             BaseWindow.DataReadMode = 255;
-            binfilepatch = B_MC_Update_SFile.Content.ToString();
-            if(!File.Exists(binfilepatch))
+            binfilepath = B_MC_Update_SFile.Content.ToString();
+            if(!File.Exists(binfilepath))
             {
                 MessageBox.Show("File not exist");
             }
@@ -877,9 +877,9 @@ namespace DordeNia
             
             Nullable<bool> result = dlg.ShowDialog();
             if (result == false) return;
-            string filepatch = dlg.FileName;
+            string filepath = dlg.FileName;
 
-            File.WriteAllText(filepatch, ParameterString);
+            File.WriteAllText(filepath, ParameterString);
         }
 
         private void B_Import_Click(object sender, RoutedEventArgs e)
@@ -964,7 +964,7 @@ namespace DordeNia
             LoadLangList();
             LoadLanguage(CB_LangList.Text);
 
-            chekckapprun();//检测是否在运行同样的进程
+            checkapprun();//检测是否在运行同样的进程
         }
 
         private void CB_LangList_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -990,7 +990,7 @@ namespace DordeNia
             dlg.FileName = BaseWindow.CurrHwId.ToString() + ".fwinf";
             Nullable<bool> result = dlg.ShowDialog();
             if (result == false) return;
-            string filepatch = dlg.FileName;
+            string filepath = dlg.FileName;
 
             int Pos = 0;
             Byte[] TxData = new Byte[100];
@@ -1018,7 +1018,7 @@ namespace DordeNia
             BaseWindow.FCNameString = Pvalue[0];
             BaseWindow.CompanyString = Pvalue[1];
             Byte[] TxBuffer=EncryptFile(TxData, "");
-            File.WriteAllBytes(filepatch, TxBuffer);
+            File.WriteAllBytes(filepath, TxBuffer);
         }
 
         private void img_fframe_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
