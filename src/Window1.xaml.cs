@@ -673,7 +673,7 @@ namespace DordeNia
                 TxData[0] = 0;
                 TxData[1] = 0;
                 TxData[2] = 0;
-                TxData[3] = (byte)(1);
+                TxData[3] = 1;
                 BaseWindow.SenderPakeToUsart(ref TxData, BaseWindow.GlobarVal.CI_UpdataMC, 16);
                 Thread.Sleep(50);
                 Byte[] UpdateBinDat = new Byte[TxBuffer.Length];
@@ -731,7 +731,7 @@ namespace DordeNia
                         MessageBox.Show(UpdateErrStr,"Updater",MessageBoxButton.OK,MessageBoxImage.Hand);
                         return;
                     }
-                    double val = (double)(Add) / (double)(TxBuffer.Length);
+                    double val = (double)Add / TxBuffer.Length;
                     val *= 100;
                     string tstr = (val.ToString("f1") + "%");
                     setbutton(B_MC_Update_Start, tstr);
@@ -790,7 +790,7 @@ namespace DordeNia
         {
             Arc_IsRead.Visibility = Visibility.Hidden;
             byte[] TxBuffer = new Byte[] { (byte)(BaseWindow.GlobarVal.ToolVersion << 2) };
-            BaseWindow.DataReadMode = (byte)0xff;
+            BaseWindow.DataReadMode = 0xff;
             BaseWindow.SenderPakeToUsart(ref TxBuffer, BaseWindow.GlobarVal.CI_SetSysPram1, 1);
 
             P_Wirte.IsEnabled = false;
@@ -811,11 +811,11 @@ namespace DordeNia
                 return;
             }
             byte[] Tempbuffer = new Byte[BaseWindow.GlobarVal.FSParameter.Length * 4 + 1];
-            Tempbuffer[0] = (byte)1;
+            Tempbuffer[0] = 1;
             for (int i = 0; i < BaseWindow.GlobarVal.FSParameter.Length; i++)
                 Array.Copy(BitConverter.GetBytes(BaseWindow.GlobarVal.FSParameter[i]), 0, Tempbuffer, i * 4 + 1, 4);
 
-            BaseWindow.DataReadMode = (byte)0xff;
+            BaseWindow.DataReadMode = 0xff;
             BaseWindow.SenderPakeToUsart(ref Tempbuffer, BaseWindow.GlobarVal.CI_SetSysPram1, Tempbuffer.Length);
             Thread.Sleep(100);
             ShowParameterToWindow();            
@@ -994,9 +994,9 @@ namespace DordeNia
 
             int Pos = 0;
             Byte[] TxData = new Byte[100];
-            TxData[Pos++] = (Byte)BaseWindow.CurrHWVer;
-            TxData[Pos++] = (Byte)BaseWindow.CurrSWVer;
-            Array.Copy(BitConverter.GetBytes((UInt16)BaseWindow.CurrSWSubVer), 0, TxData, Pos, 2);
+            TxData[Pos++] = BaseWindow.CurrHWVer;
+            TxData[Pos++] = BaseWindow.CurrSWVer;
+            Array.Copy(BitConverter.GetBytes(BaseWindow.CurrSWSubVer), 0, TxData, Pos, 2);
             Pos += 2;
             Array.Copy(BitConverter.GetBytes(BaseWindow.CurrHwId), 0, TxData, Pos, 4);
             Pos += 4;
@@ -1259,7 +1259,7 @@ namespace DordeNia
         {
             Arc_IsRead.Visibility = Visibility.Hidden;
             byte[] TxBuffer = new Byte[] { (byte)(BaseWindow.GlobarVal.ToolVersion << 2) };
-            BaseWindow.DataReadMode = (byte)0xff;
+            BaseWindow.DataReadMode = 0xff;
             BaseWindow.SenderPakeToUsart(ref TxBuffer, BaseWindow.GlobarVal.CI_SetSysPram2,1);
             Parameter_W.IsEnabled = false;
             B_Import.IsEnabled = false;
@@ -1279,11 +1279,11 @@ namespace DordeNia
                 return;
             }
             byte[] Tempbuffer = new Byte[BaseWindow.GlobarVal.SYSParameter.Length * 4 + 1];
-            Tempbuffer[0] = (byte)1;
+            Tempbuffer[0] = 1;
             for (int i = 0; i < BaseWindow.GlobarVal.SYSParameter.Length; i++)
                 Array.Copy(BitConverter.GetBytes(BaseWindow.GlobarVal.SYSParameter[i]), 0, Tempbuffer, i * 4 + 1, 4);
 
-            BaseWindow.DataReadMode = (byte)0xff;
+            BaseWindow.DataReadMode = 0xff;
             BaseWindow.SenderPakeToUsart(ref Tempbuffer, BaseWindow.GlobarVal.CI_SetSysPram2, Tempbuffer.Length);
             Thread.Sleep(100);
             ShowParameterToWindow_P();
