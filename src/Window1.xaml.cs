@@ -50,7 +50,6 @@ namespace DordeNia
         private string ToolsVerErr;
         public void checkapprun()
         {
-            Process currentpro = Process.GetCurrentProcess();
             string name = Process.GetCurrentProcess().ProcessName;
             Process[] pross = Process.GetProcesses();
             int count = 0;
@@ -266,7 +265,7 @@ namespace DordeNia
                 Str_ParameterConfirm = xmlDoc.SelectSingleNode("Language").SelectSingleNode(Lang + ".ParModeConf").InnerText;
                 Str_AppRunAlready = xmlDoc.SelectSingleNode("Language").SelectSingleNode(Lang + ".AppyRunAlready").InnerText;
             }
-            catch (Exception ae)
+            catch (Exception)
             {
                 
             }
@@ -346,11 +345,9 @@ namespace DordeNia
             Acc_y.Text = Convert.ToDouble(0).ToString("F2");
             Acc_z.Text = Convert.ToDouble(0).ToString("F2");
 
-            int[] TempNum = new int[] { 0, 1, 2, 3, 4, 5, 6, 5, 6 };
-
-            X_Angle.Text = ((ComboBoxItem)X_Angle.Items[TempNum[0]]).Content.ToString();
-            Y_Angle.Text = ((ComboBoxItem)Y_Angle.Items[TempNum[0]]).Content.ToString();
-            Z_Angle.Text = ((ComboBoxItem)Z_Angle.Items[TempNum[0]]).Content.ToString();
+            X_Angle.Text = ((ComboBoxItem)X_Angle.Items[0]).Content.ToString();
+            Y_Angle.Text = ((ComboBoxItem)Y_Angle.Items[0]).Content.ToString();
+            Z_Angle.Text = ((ComboBoxItem)Z_Angle.Items[0]).Content.ToString();
 
             P_Slid.Value = 0;
             R_Slid.Value = 0;
@@ -598,7 +595,6 @@ namespace DordeNia
                 {
                     if (!IMU_Window.IsVisible)
                     {
-                        IMU_Window = null;
                         IMU_Window = new Window2();
                         IMU_Window.mWindow1 = this;
                         IMU_Window.IMU_T.Text = IMU_Error;
@@ -616,13 +612,12 @@ namespace DordeNia
                 return;
             }
 
-            ushort tempU = (ushort)P_Slid.Value, tempU1 = (ushort)R_Slid.Value, tempU2 = (ushort)Y_Slid.Value;
             BaseWindow.GlobarVal.SYSParameter[0] = (ushort)X_Angle_temp;
             BaseWindow.GlobarVal.SYSParameter[1] = (ushort)Y_Angle_temp;
             BaseWindow.GlobarVal.SYSParameter[2] = (ushort)Z_Angle_temp;
-            BaseWindow.GlobarVal.SYSParameter[3] = tempU;
-            BaseWindow.GlobarVal.SYSParameter[4] = tempU1;
-            BaseWindow.GlobarVal.SYSParameter[5] = tempU2;
+            BaseWindow.GlobarVal.SYSParameter[3] = (ushort)P_Slid.Value;
+            BaseWindow.GlobarVal.SYSParameter[4] = (ushort)R_Slid.Value;
+            BaseWindow.GlobarVal.SYSParameter[5] = (ushort)Y_Slid.Value;
             BaseWindow.GlobarVal.SYSParameter[6] = (ushort)MaxMinLimit((int)(Convert.ToDouble(Max_Angle.Text) * 100), 4500, 0);
         }
 
@@ -712,8 +707,7 @@ namespace DordeNia
                         if (BaseWindow.UpdateCompleteFlag == 1)
                         {
                             tx_err = false;
-                            int ts = 0;
-                            ts = (Add - len);
+                            int ts = Add - len;
                             for (int h = 0; h < len; h++)
                             {
                                 if (TxBuffer[ts] != BaseWindow.UpdateRecData[h + 4])
@@ -932,7 +926,6 @@ namespace DordeNia
             {
                 if (!mWinMotorTest.IsVisible)
                 {
-                    mWinMotorTest = null;
                     mWinMotorTest = new WinMotorTest();
                 }
             }
